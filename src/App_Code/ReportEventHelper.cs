@@ -135,7 +135,7 @@ public class ReportEventHelper : PdfPageEventHelper
         var text = "Page " + pageNumber + " of ";
         var len = bf.GetWidthPoint(text, 8);
         var pageSize = document.PageSize;
-        cb.SetRGBColorFill(100, 100, 100);
+        cb.SetRgbColorFill(100, 100, 100);
 
         cb.BeginText();
         cb.SetFontAndSize(bf, 8);
@@ -165,9 +165,9 @@ public class ReportEventHelper : PdfPageEventHelper
 
     private Paragraph GetCompanyNameParag()
     {
-        Chunk chk = new Chunk(CompanyName, FontFactory.GetFont("Arial", 16, Font.BOLD, BaseColor.BLACK));
+        Chunk chk = new Chunk(CompanyName, FontFactory.GetFont("Arial", 16, Font.BOLD, BaseColor.Black));
         Paragraph para = new Paragraph();
-        para.Alignment = Paragraph.ALIGN_CENTER;
+        para.Alignment = Element.ALIGN_CENTER;
         para.Add(chk);
 
         return para;
@@ -175,9 +175,9 @@ public class ReportEventHelper : PdfPageEventHelper
 
     private Paragraph GetReportNameParag()
     {
-        Chunk chk = new Chunk(ReportName.ToUpper(), FontFactory.GetFont("Arial", 12, Font.NORMAL, BaseColor.BLACK));
+        Chunk chk = new Chunk(ReportName.ToUpper(), FontFactory.GetFont("Arial", 12, Font.NORMAL, BaseColor.Black));
         Paragraph para = new Paragraph();
-        para.Alignment = Paragraph.ALIGN_CENTER;
+        para.Alignment = Element.ALIGN_CENTER;
         para.Add(chk);
         para.SetLeading(15, 1);
 
@@ -186,9 +186,9 @@ public class ReportEventHelper : PdfPageEventHelper
 
     private Paragraph GetReportDateParag()
     {
-        Chunk chk = new Chunk(ReportDate, FontFactory.GetFont("Arial", 10, Font.NORMAL, BaseColor.BLACK));
+        Chunk chk = new Chunk(ReportDate, FontFactory.GetFont("Arial", 10, Font.NORMAL, BaseColor.Black));
         Paragraph para = new Paragraph();
-        para.Alignment = Paragraph.ALIGN_CENTER;
+        para.Alignment = Element.ALIGN_CENTER;
         para.Add(chk);
         para.SetLeading(5, 1);
 

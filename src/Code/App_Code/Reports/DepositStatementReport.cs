@@ -319,37 +319,37 @@ namespace Kafaala_Reports
             table.DefaultCell.Border = 0;
             table.HeaderRows = 1;
 
-            PdfPCell cell1 = new PdfPCell(new Phrase("Account", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            PdfPCell cell1 = new PdfPCell(new Phrase("Account", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             cell1.HorizontalAlignment = Element.ALIGN_LEFT;
             cell1.BorderWidthLeft = 0f;
             cell1.BorderWidthRight = 0f;
             cell1.PaddingTop = 3f;
             cell1.PaddingBottom = 3f;
-            cell1.BorderColor = BaseColor.BLACK;
+            cell1.BorderColor = BaseColor.Black;
 
-            PdfPCell cell2 = new PdfPCell(new Phrase("Date", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            PdfPCell cell2 = new PdfPCell(new Phrase("Date", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             cell2.HorizontalAlignment = Element.ALIGN_RIGHT;
             cell2.BorderWidthLeft = 0f;
             cell2.BorderWidthRight = 0f;
             cell2.PaddingTop = 3f;
             cell2.PaddingBottom = 3f;
-            cell2.BorderColor = BaseColor.BLACK;
+            cell2.BorderColor = BaseColor.Black;
 
-            PdfPCell cell3 = new PdfPCell(new Phrase("USD", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            PdfPCell cell3 = new PdfPCell(new Phrase("USD", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             cell3.HorizontalAlignment = Element.ALIGN_RIGHT;
             cell3.BorderWidthLeft = 0f;
             cell3.BorderWidthRight = 0f;
             cell3.PaddingTop = 3f;
             cell3.PaddingBottom = 3f;
-            cell3.BorderColor = BaseColor.BLACK;
+            cell3.BorderColor = BaseColor.Black;
 
-            PdfPCell cell4 = new PdfPCell(new Phrase("ZAR", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            PdfPCell cell4 = new PdfPCell(new Phrase("ZAR", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             cell4.HorizontalAlignment = Element.ALIGN_RIGHT;
             cell4.BorderWidthLeft = 0f;
             cell4.BorderWidthRight = 0f;
             cell4.PaddingTop = 3f;
             cell4.PaddingBottom = 3f;
-            cell4.BorderColor = BaseColor.BLACK;
+            cell4.BorderColor = BaseColor.Black;
 
             table.AddCell(cell1);
             table.AddCell(cell2);
@@ -373,19 +373,19 @@ namespace Kafaala_Reports
                 USD = decimal.Round(account.USD, user.Company.DecimalPoint);
                 ZAR = decimal.Round(account.ZAR, user.Company.DecimalPoint);
 
-                PdfPCell cell1 = new PdfPCell(new Phrase(accountName, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                PdfPCell cell1 = new PdfPCell(new Phrase(accountName, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell1.HorizontalAlignment = Element.ALIGN_LEFT;
                 cell1.Border = 0;
 
-                PdfPCell cell2 = new PdfPCell(new Phrase(depositDate.ToString("dd/MM/yyyy"), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                PdfPCell cell2 = new PdfPCell(new Phrase(depositDate.ToString("dd/MM/yyyy"), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell2.HorizontalAlignment = Element.ALIGN_LEFT;
                 cell2.Border = 0;
 
-                PdfPCell cell3 = new PdfPCell(new Phrase(Convert.ToString(USD), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                PdfPCell cell3 = new PdfPCell(new Phrase(Convert.ToString(USD), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell3.HorizontalAlignment = Element.ALIGN_RIGHT;
                 cell3.Border = 0;
 
-                PdfPCell cell4 = new PdfPCell(new Phrase(Convert.ToString(ZAR), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+                PdfPCell cell4 = new PdfPCell(new Phrase(Convert.ToString(ZAR), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell4.HorizontalAlignment = Element.ALIGN_RIGHT;
                 cell4.Border = 0;
 
@@ -411,19 +411,19 @@ namespace Kafaala_Reports
 
         public override PdfPCell GenerateCellHeader(string cellName, int horizontalAlignment)
         {
-            PdfPCell cell1 = new PdfPCell(new Phrase(cellName, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            PdfPCell cell1 = new PdfPCell(new Phrase(cellName, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             cell1.HorizontalAlignment = GetValidAlignment(horizontalAlignment);
             cell1.BorderWidthLeft = 0f;
             cell1.BorderWidthRight = 0f;
             cell1.PaddingTop = 3f;
             cell1.PaddingBottom = 3f;
-            cell1.BorderColor = BaseColor.BLACK;
+            cell1.BorderColor = BaseColor.Black;
             return cell1;
         }
 
         public override PdfPCell GenerateCellValue(string cellValue, int horizontalAlignment)
         {
-            PdfPCell pdfCell = new PdfPCell(new Phrase(cellValue, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            PdfPCell pdfCell = new PdfPCell(new Phrase(cellValue, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             pdfCell.HorizontalAlignment = GetValidAlignment(horizontalAlignment);
             pdfCell.Border = 0;
             return pdfCell;
@@ -431,7 +431,7 @@ namespace Kafaala_Reports
 
         public override PdfPCell GenerateCellWithIndent(int padLeft, string cellValue, int horizontalAlignment)
         {
-            PdfPCell cell = new PdfPCell(new Phrase(("".PadLeft(padLeft)) + cellValue, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.BLACK)));
+            PdfPCell cell = new PdfPCell(new Phrase(("".PadLeft(padLeft)) + cellValue, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             cell.HorizontalAlignment = horizontalAlignment;
             cell.Border = 0;
             return cell;
@@ -439,9 +439,9 @@ namespace Kafaala_Reports
 
         public override PdfPCell GenerateRowTotalCellValue(int padLeft, string cellValue, int horizontalAlignment)
         {
-            PdfPCell pdfCell = new PdfPCell(new Phrase(("".PadLeft(padLeft)) + cellValue, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.BLACK)));
+            PdfPCell pdfCell = new PdfPCell(new Phrase(("".PadLeft(padLeft)) + cellValue, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             pdfCell.HorizontalAlignment = horizontalAlignment;
-            pdfCell.BorderColor = BaseColor.GRAY;
+            pdfCell.BorderColor = BaseColor.Gray;
             pdfCell.Border = 1;
             return pdfCell;
         }

@@ -1,0 +1,7 @@
+namespace BOL
+{
+    public class User
+    {
+        public Company Company { get; set; }
+    }
+}
