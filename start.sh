@@ -13,5 +13,6 @@ bash db/setup.sh
     nohup /usr/bin/python3 -u -m smtpd -n -c DebuggingServer 127.0.0.1:25 >/tmp/kafaala-mail.log 2>&1 &
 (echo > /dev/tcp/127.0.0.1/9000) 2>/dev/null ||
     nohup fastcgi-mono-server4 /applications=/:"$PWD" /socket=tcp:127.0.0.1:9000 >/tmp/kafaala-fastcgi.log 2>&1 &
+for i in $(seq 100); do (echo > /dev/tcp/127.0.0.1/9000) 2>/dev/null && break; sleep 0.2; done
 [ -s /tmp/kafaala-nginx.pid ] && kill -0 "$(cat /tmp/kafaala-nginx.pid)" 2>/dev/null || nginx -p "$PWD" -c host/nginx.conf
 echo "Kafaala System: http://127.0.0.1:8080/DepositStatement.aspx and http://127.0.0.1:8080/api/account"

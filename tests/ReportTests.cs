@@ -33,7 +33,7 @@ public class ReportTests
             string text = string.Join(" ", document.GetPage(1).GetWords().Select(w => w.Text));
             Assert.Contains("1001 - Ali Hassan 05/01/2026 100.46 2000.00 1002 - Maryam Noor 06/01/2026 50.00 900.50 TOTAL 150.46 2,900.50", text);
             Assert.Contains("DEPOSIT STATEMENT", text);
-            Assert.Contains("Page 1 of", text);
+            Assert.Contains("Page 1 of 1", text);
         }
     }
 

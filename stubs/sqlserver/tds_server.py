@@ -76,18 +76,17 @@ class Reader:
     def parameter(self):
         name, status, kind = self.text(self.number('B')), self.number('B'), self.number('B')
         if kind == 0xE7:
-            if self.number('H') == 0xFFFF:
-                self.take(5)
-                total, data = self.number('Q'), b''
-                while total != 0xFFFFFFFFFFFFFFFF:
-                    chunk = self.number('I')
-                    if not chunk:
-                        return name, status, data.decode('utf-16-le')
-                    data += self.take(chunk)
-                return name, status, None
-            self.take(5)
-            size = self.number('H')
-            return name, status, None if size == 0xFFFF else self.text(size // 2)
+            size, collation = self.number('H'), self.take(5)
+            if size != 0xFFFF:
+                size = self.number('H')
+                return name, status, None if size == 0xFFFF else self.text(size // 2)
+            total, data = self.number('Q'), b''
+            while total != 0xFFFFFFFFFFFFFFFF:
+                chunk = self.number('I')
+                if not chunk:
+                    return name, status, data.decode('utf-16-le')
+                data += self.take(chunk)
+            return name, status, None
         if kind not in (0x26, 0x68, 0x6A, 0x6C, 0x6F):
             raise ValueError('parameter %s: type 0x%02X is not supported' % (name, kind))
         self.take(3 if kind in (0x6A, 0x6C) else 1)
