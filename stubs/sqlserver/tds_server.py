@@ -76,7 +76,8 @@ class Reader:
     def parameter(self):
         name, status, kind = self.text(self.number('B')), self.number('B'), self.number('B')
         if kind == 0xE7:
-            size, collation = self.number('H'), self.take(5)
+            size = self.number('H')
+            self.take(5)  # collation
             if size != 0xFFFF:
                 size = self.number('H')
                 return name, status, None if size == 0xFFFF else self.text(size // 2)
@@ -185,18 +186,19 @@ class Session(socketserver.BaseRequestHandler):
                                [value for name, value in inputs])
                 rows, names = cursor.fetchall(), [c.name.lower() for c in cursor.description]
                 columns = [column(c.type_code, [row[i] for row in rows]) for i, c in enumerate(cursor.description)]
-            reply = struct.pack('<BH', 0x81, len(columns)) + b''.join(
-                struct.pack('<IH', 0, 1) + info + b_varchar(c.name) for c, (info, _, _) in zip(cursor.description, columns))
+            reply = [struct.pack('<BH', 0x81, len(columns))] + [
+                struct.pack('<IH', 0, 1) + info + b_varchar(c.name) for c, (info, _, _) in zip(cursor.description, columns)]
             for row in rows:
-                reply += b'\xD1' + b''.join(null if v is None else encode(v) for v, (_, encode, null) in zip(row, columns))
-            reply += done(0xFF, 0x11, len(rows)) + struct.pack('<Bi', 0x79, 0)
+                reply.append(b'\xD1' + b''.join(null if v is None else encode(v) for v, (_, encode, null) in zip(row, columns)))
+            reply.append(done(0xFF, 0x11, len(rows)) + struct.pack('<Bi', 0x79, 0))
             for ordinal, (name, status, value) in enumerate(parameters):
                 if status & 0x01:
-                    info, encode, null = columns[names.index(name[1:].lower())]
-                    value = rows[0][names.index(name[1:].lower())] if rows else None
-                    reply += (struct.pack('<BH', 0xAC, ordinal) + b_varchar(name) + b'\x01' + struct.pack('<IH', 0, 1)
-                              + info + (null if value is None else encode(value)))
-            return reply + done(0xFE)
+                    i = names.index(name[1:].lower())
+                    info, encode, null = columns[i]
+                    value = rows[0][i] if rows else None
+                    reply.append(struct.pack('<BH', 0xAC, ordinal) + b_varchar(name) + b'\x01' + struct.pack('<IH', 0, 1)
+                                 + info + (null if value is None else encode(value)))
+            return b''.join(reply) + done(0xFE)
         except (psycopg2.Error, ValueError) as e:
             return error(str(getattr(getattr(e, 'diag', None), 'message_primary', None) or e).strip())
 
