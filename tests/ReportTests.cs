@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
 using BOL;
@@ -38,12 +39,25 @@ public class ReportTests
     }
 
     [Fact]
+    public void ADataLayerErrorReachesTheCallerOfEitherFormat()
+    {
+        ReportParams before1753 = new ReportParams { StartDate = new DateTime(1700, 1, 1), EndDate = new DateTime(2026, 1, 31) };
+        DepositStatementReport report = new DepositStatementReport("Kafaala System", "Deposit Statement", "From 01/01/1700 To 31/01/2026");
+
+        Assert.Throws<SqlTypeException>(() => report.CreatePDF(before1753));
+        Assert.Throws<SqlTypeException>(() => report.CreateExcel(before1753));
+    }
+
+    [Fact]
     public void ExcelHasHeaderRowsDepositRowsSumFormulasAndTheFooterNote()
     {
-        byte[] xls = new DepositStatementReport("Kafaala System", "Deposit Statement", "From 01/01/2026 To 31/01/2026", "Printed on 11/12/2026")
-            .CreateExcel(January).ToArray();
+        File.Delete("ReportData.core.xls");
+        MemoryStream xls = new DepositStatementReport("Kafaala System", "Deposit Statement", "From 01/01/2026 To 31/01/2026", "Printed on 11/12/2026")
+            .CreateExcel(January);
+        Assert.False(File.Exists("ReportData.core.xls"));
 
-        ISheet sheet = new HSSFWorkbook(new MemoryStream(xls)).GetSheetAt(0);
+        xls.Position = 0;
+        ISheet sheet = new HSSFWorkbook(xls).GetSheetAt(0);
         Func<int, int, string> cell = (row, column) => sheet.GetRow(row).GetCell(column).ToString();
         Assert.Equal(new[] { "Kafaala System", "Deposit Statement", "From 01/01/2026 To 31/01/2026" }, new[] { cell(0, 0), cell(1, 0), cell(2, 0) });
         Assert.Equal(new[] { "Account", "Date", "USD", "ZAR" }, Enumerable.Range(0, 4).Select(c => cell(4, c)));
@@ -54,5 +68,16 @@ public class ReportTests
         string n = Environment.NewLine;
         Assert.Equal("From Account: " + n + "All, To Account: " + n + "All, From Date: " + n + "01/01/2026, To Date: " + n + "31/01/2026", cell(12, 0));
         Assert.Equal("Printed on 11/12/2026", cell(14, 0));
+    }
+
+    [Fact]
+    public void RowTotalIsRoundedToTheDecimalPointOrLeftEmptyWithoutAnAmount()
+    {
+        ISheet sheet = new HSSFWorkbook().CreateSheet();
+        ICellStyle style = sheet.Workbook.CreateCellStyle();
+        ExcelDocument excelDocument = new ExcelDocument();
+
+        Assert.Equal(1234.57, excelDocument.GenerateRowTotal(sheet, 0, style, style, "TOTAL", "1234.567").GetCell(1).NumericCellValue);
+        Assert.Equal("", excelDocument.GenerateRowTotal(sheet, 1, style, style, "TOTAL").GetCell(1).StringCellValue);
     }
 }

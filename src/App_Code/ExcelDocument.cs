@@ -44,7 +44,10 @@ namespace Kafaala_Reports
             column1Cell.CellStyle = column1BoldStyle;
 
             ICell column2Cell = row.CreateCell(1);
-            column2Cell.SetCellValue(Convert.ToDouble(String.Format(_decimalPointFormat, totalAmount)));
+            if (String.IsNullOrEmpty(totalAmount))
+                column2Cell.SetCellValue(String.Empty);
+            else
+                column2Cell.SetCellValue(Convert.ToDouble(String.Format(_decimalPointFormat, Convert.ToDecimal(totalAmount))));
             column2Cell.CellStyle = column2BoldStyle;
 
             return row;

@@ -74,7 +74,7 @@ namespace Kafaala_Reports
             }
             catch (Exception)
             {
-                accountsList = null;
+                throw;
             }
         }
 
@@ -256,19 +256,20 @@ namespace Kafaala_Reports
         
         private MemoryStream GetExcelDataAsMemoryStream()
         {
-            // Write the stream data of workbook to the local path in order to debug file issue
-            string filePath = "ReportData.core.xls";
-            using (FileStream file = new FileStream(filePath, FileMode.Create))
+            // Write the stream data of workbook to the local path in order to debug file issue, when debugging is enabled
+            if (HttpContext.Current.IsDebuggingEnabled)
             {
-                workbook.Write(file);
+                string filePath = "ReportData.core.xls";
+                using (FileStream file = new FileStream(filePath, FileMode.Create))
+                {
+                    workbook.Write(file);
+                }
             }
 
             // Write the stream data of workbook to a memory stream
-            using (MemoryStream memStream = new MemoryStream())
-            {
-                workbook.Write(memStream);
-                return memStream;
-            }
+            MemoryStream memStream = new MemoryStream();
+            workbook.Write(memStream);
+            return memStream;
         }
 
         public MemoryStream CreatePDF(ReportParams reportParams)
