@@ -317,7 +317,7 @@ namespace Kafaala_Reports
             table.HorizontalAlignment = Element.ALIGN_LEFT;
             table.SpacingBefore = 80f;
             table.SpacingAfter = 30f;
-            table.DefaultCell.Border = 0;
+            table.DefaultCell.Border = Rectangle.NO_BORDER;
             table.HeaderRows = 1;
 
             PdfPCell cell1 = new PdfPCell(new Phrase("Account", FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
@@ -376,19 +376,19 @@ namespace Kafaala_Reports
 
                 PdfPCell cell1 = new PdfPCell(new Phrase(accountName, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell1.HorizontalAlignment = Element.ALIGN_LEFT;
-                cell1.Border = 0;
+                cell1.Border = Rectangle.NO_BORDER;
 
                 PdfPCell cell2 = new PdfPCell(new Phrase(depositDate.ToString("dd/MM/yyyy"), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell2.HorizontalAlignment = Element.ALIGN_LEFT;
-                cell2.Border = 0;
+                cell2.Border = Rectangle.NO_BORDER;
 
                 PdfPCell cell3 = new PdfPCell(new Phrase(Convert.ToString(USD), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell3.HorizontalAlignment = Element.ALIGN_RIGHT;
-                cell3.Border = 0;
+                cell3.Border = Rectangle.NO_BORDER;
 
                 PdfPCell cell4 = new PdfPCell(new Phrase(Convert.ToString(ZAR), FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
                 cell4.HorizontalAlignment = Element.ALIGN_RIGHT;
-                cell4.Border = 0;
+                cell4.Border = Rectangle.NO_BORDER;
 
                 table.AddCell(cell1);
                 table.AddCell(cell2);
@@ -426,7 +426,7 @@ namespace Kafaala_Reports
         {
             PdfPCell pdfCell = new PdfPCell(new Phrase(cellValue, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             pdfCell.HorizontalAlignment = GetValidAlignment(horizontalAlignment);
-            pdfCell.Border = 0;
+            pdfCell.Border = Rectangle.NO_BORDER;
             return pdfCell;
         }
 
@@ -434,7 +434,7 @@ namespace Kafaala_Reports
         {
             PdfPCell cell = new PdfPCell(new Phrase(("".PadLeft(padLeft)) + cellValue, FontFactory.GetFont("Arial", 9, Font.NORMAL, BaseColor.Black)));
             cell.HorizontalAlignment = horizontalAlignment;
-            cell.Border = 0;
+            cell.Border = Rectangle.NO_BORDER;
             return cell;
         }
 
@@ -443,7 +443,7 @@ namespace Kafaala_Reports
             PdfPCell pdfCell = new PdfPCell(new Phrase(("".PadLeft(padLeft)) + cellValue, FontFactory.GetFont("Arial", 9, Font.BOLD, BaseColor.Black)));
             pdfCell.HorizontalAlignment = horizontalAlignment;
             pdfCell.BorderColor = BaseColor.Gray;
-            pdfCell.Border = 1;
+            pdfCell.Border = Rectangle.TOP_BORDER;
             return pdfCell;
         }
     }
